@@ -25,17 +25,17 @@ namespace EvreTix.SiteServer
         public void SetList(string sendList, int SendType, int SendOrder, string SiteList, int PID)
         {
             // The stored order is always 0 and the class is 5, whatever SendOrder is.
-            bsl.GetNInsert(sendList, SendType, 0, SiteList, PID, 5);
+            bsl.GetNInsertClass(sendList, SendType, 0, SiteList, PID, 5, "");
         }
         public void SetNList(string sendList, int SendType, int SendOrder, string SiteList, int PID)
         {
             // The stored order is always 0 and the class is 2.
-            bsl.GetNNInsert(sendList, SendType, 0, SiteList, PID, 2);
+            bsl.GetNInsertClass(sendList, SendType, 0, SiteList, PID, 2, "");
         }
 
         public void SetNListClass(string sendList, int SendType, int SendOrder, string SiteList, int PID, int Lclass, string AriteS)
         {
-            bsl.GetNNInsertClass(sendList, SendType, 0, SiteList, PID, Lclass, AriteS);
+            bsl.GetNInsertClass(sendList, SendType, 0, SiteList, PID, Lclass, AriteS);
         }
         public void SetListClass(string sendList, int SendType, int SendOrder, string SiteList, int PID, int Lclass, string AriteS)
         {

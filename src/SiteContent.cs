@@ -852,7 +852,7 @@ namespace EvreTix.SiteServer
                 sdr1[1] = occkkk;
                 string ccc=ht[dr["FieldName"].ToString()] == null ? "" : ht[dr["FieldName"].ToString()].ToString();
                 if(occkkk =="TextType" || occkkk =="MultipleTextType" || occkkk =="MultipleHtmlType"){
-                    ccc=DataSecurity.ProcessSen(ccc);
+                    ccc=sll.ProcessSen(ccc);
                 }
                 sdr1[2]=ccc;
                 dc.Rows.Add(sdr1);

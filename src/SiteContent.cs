@@ -212,9 +212,7 @@ namespace EvreTix.SiteServer
                     // row goes to the same site.
                     int sid = In_sendlist.SID;//取得站点ID
                     temp++;
-                        // The content query argument is fixed to "101" for every row, so the same
-                        // content set is sent each time.
-                        String strContent="101";
+                        String strContent = dscontent.Rows[i]["ArticleS"].ToString();
                         DataSet content = bc.PRoContent(strContent);                            //查询此栏目下的所有内容
                         XmlDocument xdtable = new XmlDocument();
                         xdtable.LoadXml(content.GetXml());
@@ -279,11 +277,11 @@ namespace EvreTix.SiteServer
                                 //判断内容里的相应的栏目转换为主系统里的栏目ID
                                 StringBuilder sb = new StringBuilder();
                                 sb.Append(xnodetable.OuterXml);
-                                M_UnionInfo m = bu.GetMainNodeID(DataConverter.CLng(nodeid), 6, sid);
+                                M_UnionInfo m = bu.GetChildID(DataConverter.CLng(nodeid), 6, sid);
                                 if (m.U_ID > 0)
                                     sb.Replace("<NodeID>" + nodeid + "</NodeID>", "<NodeID>" + m.MainID + "</NodeID>");
 
-                                M_UnionInfo m1 = bu.GetMainNodeID(DataConverter.CLng(modelid), 7, sid);
+                                M_UnionInfo m1 = bu.GetChildID(DataConverter.CLng(modelid), 7, sid);
                                 if (m1.U_ID > 0)
                                     sb.Replace("<ModelID>" + modelid + "</ModelID>", "<ModelID>" + m1.MainID + "</ModelID>");
                                 info = sh.Sendinfo(SiteConfig.SiteOption.ServerApiUrl.Trim() + "?InfoClass=1&Method=Getinfo&FID=" + dscontent.Rows[i]["F_ID"].ToString() + "&orderid=" + dscontent.Rows[i]["orderid"].ToString() + "&SID=" + sid, sb.ToString());

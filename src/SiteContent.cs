@@ -932,8 +932,8 @@ namespace EvreTix.SiteServer
                         mnew.N_ItemID = itemid;
                         for (int i = 0; i < part.Length; i++)
                         {
-                            //判断是否存在，存在则增加，采集使用
-                            if (bmnew.isExistN_ID(itemid, DataConverter.CLng(part[i])))
+                            //判断是否存在，不存在则增加，采集使用
+                            if (!bmnew.isExistN_ID(itemid, DataConverter.CLng(part[i])))
                             {
                                 mnew.N_NodeID = DataConverter.CLng(part[i]);
                                 bmnew.GetInsert(mnew);

@@ -264,10 +264,7 @@ namespace EvreTix.SiteServer
                             {
                                 foreach (XmlNode xn1 in xnlist)
                                 {
-                                    // An absolute XPath starting with "//" searches the whole
-                                    // document, not just xn1, so this reads the first Model's
-                                    // ModelID for every entry.
-                                    if (xn1.SelectSingleNode("//Model/ModelID").InnerText == contentmodel[n])
+                                    if (xn1.SelectSingleNode("ModelID").InnerText == contentmodel[n])
                                     {
                                         // The local model is exported as XML so that UpCMode can
                                         // compare it with the received one. The result of that
@@ -288,7 +285,7 @@ namespace EvreTix.SiteServer
                             {
                                 foreach (XmlNode xn1 in xnlist)
                                 {
-                                    if (xn1.SelectSingleNode("//Model/ModelID").InnerText == contentmodel[n])
+                                    if (xn1.SelectSingleNode("ModelID").InnerText == contentmodel[n])
                                     {
                                         M_ModelInfo mi = sm.TrueoneMode(xn1.OuterXml);
                                         // The received model is converted to local form before

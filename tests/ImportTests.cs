@@ -13,7 +13,7 @@ namespace EvreTix.SiteServer.Tests
 
         public ImportTests()
         {
-            modelId = Model("Article", "C_Article", "Body");
+            modelId = Model("Article", "C_Article", "Body:MultipleHtmlType");
             Run("insert into ZL_Sensitivity (Keyname) values ('bad')");
         }
 
@@ -38,11 +38,6 @@ namespace EvreTix.SiteServer.Tests
             return s;
         }
 
-        private static string Joined(string sql)
-        {
-            return Rows("select group_concat(x, ',') from (" + sql + ")").Rows[0][0].ToString();
-        }
-
         [Fact]
         public void MustChangeAddsThenUpdatesAReceivedArticle()
         {
@@ -52,16 +47,15 @@ namespace EvreTix.SiteServer.Tests
             Assert.True(sc.mustChange(Received(500, 30, 40, "8,9", "now bad"), 0));
 
             Assert.Equal("1/8/" + modelId + "/Hello/3/now ***;", Articles());
-            Assert.Equal("1:8,1:9", Joined("select N_ItemID || ':' || N_NodeID x from ZL_MultiNode order by ID"));
-            Assert.Equal("500:1:4:0", Joined("select MainID || ':' || ChildID || ':' || ISTYPE || ':' || SID x from ZL_UnionInfo where ISTYPE=4"));
+            Assert.Equal("1:8,1:9", Joined("select N_ItemID, N_NodeID from ZL_MultiNode order by ID"));
+            Assert.Equal("500:1:4:0", Joined("select MainID, ChildID, ISTYPE, SID from ZL_UnionInfo where ISTYPE=4"));
             Assert.Equal("", Output.ToString());
         }
 
         [Fact]
         public void MustChangeStarsSensitiveWordsInTextFieldsOnly()
         {
-            int other = Model("Other", "C_Other", "Note");
-            Run("update ZL_ModelField set FieldType='NumType' where ModelId=@p0", other);
+            int other = Model("Other", "C_Other", "Note:NumType");
             Assert.True(sc.mustChange(Received(500, 8, modelId, "", "a bad word"), 0));
             Assert.True(sc.mustChange(Received(501, 8, other, "", "bad").Replace("Body>", "Note>").Replace("C_Article", "C_Other"), 0));
 
@@ -88,8 +82,8 @@ namespace EvreTix.SiteServer.Tests
             Assert.True(sc.ChildmustChange(Received(600, 31, 40, "", "other"), 5));
 
             Assert.Equal("1/8/" + modelId + "/Hello/3/two;2/10/" + modelId + "/Hello/3/other;", Articles());
-            Assert.Equal("1:9,1:8", Joined("select N_ItemID || ':' || N_NodeID x from ZL_MultiNode order by ID"));
-            Assert.Equal("1:500:5,2:600:5", Joined("select MainID || ':' || ChildID || ':' || SID x from ZL_UnionInfo where ISTYPE=4 order by U_ID"));
+            Assert.Equal("1:9,1:8", Joined("select N_ItemID, N_NodeID from ZL_MultiNode order by ID"));
+            Assert.Equal("1:500:5,2:600:5", Joined("select MainID, ChildID, SID from ZL_UnionInfo where ISTYPE=4 order by U_ID"));
         }
 
         [Fact]

@@ -1,4 +1,3 @@
-using System.Text.RegularExpressions;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -19,7 +18,7 @@ namespace EvreTix.SiteServer.Tests
         public SendingTests()
         {
             sid = Site(peer.SiteIP);
-            modelId = Model("Article", "C_Article", "Body");
+            modelId = Model("Article", "C_Article", "Body:MultipleHtmlType");
         }
 
         /// <summary>
@@ -27,7 +26,7 @@ namespace EvreTix.SiteServer.Tests
         /// </summary>
         private string Body(int i)
         {
-            return Regex.Replace(peer.Requests[i].Value, @">\s+<", "><");
+            return Flat(peer.Requests[i].Value);
         }
 
         private string ApiUrl
@@ -132,7 +131,7 @@ namespace EvreTix.SiteServer.Tests
         [Fact]
         public void ProNodesSendsEachCategoryWithItsModelsAndFields()
         {
-            int other = Model("Other", "C_Other", "Note");
+            int other = Model("Other", "C_Other", "Note:NumType");
             int n1 = Run("insert into ZL_Node (NodeName, ContentModel) values ('News', @p0)", modelId + "," + other);
             int n2 = Run("insert into ZL_Node (NodeName, ContentModel) values ('Blog', @p0)", modelId.ToString());
             int fid = Run("insert into ZL_Program (ArticleS, orderid, SID) values (@p0, 4, @p1)", n1 + "," + n2, sid);
@@ -149,9 +148,7 @@ namespace EvreTix.SiteServer.Tests
         [Fact]
         public void MustsendNandMSendsANodeWithItsModelsOnce()
         {
-            M_Node node = new M_Node { NodeName = "News", ContentModel = modelId.ToString() };
-            new EvreTix.BLL.B_Node().AddNode(node);
-            new EvreTix.BLL.B_Node().AddNodeXML(node);
+            M_Node node = Node("News", 0, modelId.ToString());
             M_SendList job = new M_SendList { L_ID = 9, LC_ID = node.NodeID, SID = sid, PID = 4, SendType = 2 };
 
             Assert.Equal("true", new SiteNode().MustsendNandM(job, 2));

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Web;
 using EvreTix.BLL;
 using EvreTix.BLL.Helper;
@@ -24,9 +26,7 @@ namespace EvreTix.SiteServer.Tests
         protected SiteTest()
         {
             Directory.CreateDirectory(dir);
-            SqlHelper.ConnectionString = "Data Source=" + Path.Combine(dir, "site.db");
-            B_Node.NodeXmlPath = Path.Combine(dir, "Node.xml");
-            SqlHelper.ExecuteNonQuery(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data", "SiteServer.sql")));
+            UseSite("main");
             SiteConfig.SiteOption.ServerType = "Server";
             SiteConfig.SiteOption.ServerApiUrl = "";
             // The application paths that the web host gives System.Web, which reads the
@@ -34,6 +34,22 @@ namespace EvreTix.SiteServer.Tests
             AppDomain.CurrentDomain.SetData(".appVPath", "/");
             AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
             HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(Output));
+        }
+
+        /// <summary>
+        /// Points the settings at the database and node XML file of the named site, made from the
+        /// shipped schema on first use.
+        /// </summary>
+        protected void UseSite(string name)
+        {
+            string db = Path.Combine(dir, name + ".db");
+            bool exists = File.Exists(db);
+            SqlHelper.ConnectionString = "Data Source=" + db;
+            B_Node.NodeXmlPath = Path.Combine(dir, name + ".xml");
+            if (!exists)
+            {
+                SqlHelper.ExecuteNonQuery(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data", "SiteServer.sql")));
+            }
         }
 
         protected static DataTable Rows(string sql, params object[] values)
@@ -47,15 +63,19 @@ namespace EvreTix.SiteServer.Tests
         }
 
         /// <summary>
-        /// Adds a model with its content table and one required HTML field, and returns its
-        /// ModelID.
+        /// Adds a model with its content table and its required fields, each given as
+        /// "FieldName:FieldType", and returns its ModelID.
         /// </summary>
-        protected static int Model(string name, string table, string field)
+        protected static int Model(string name, string table, params string[] fields)
         {
-            new B_Model().AddModel(new M_ModelInfo { ModelName = name, TableName = table });
+            new B_Model().AddModel(new M_ModelInfo { ModelName = name, TableName = table, Description = name + "s" });
             int modelId = new B_Model().GetMaxModelID();
-            new B_ModelField().Add(new M_ModelField { ModelID = modelId, FieldName = field, FieldAlias = field, FieldType = "MultipleHtmlType", IsNotNull = true });
-            new B_ModelField().AddField(table, field, "ntext", "");
+            for (int i = 0; i < fields.Length; i++)
+            {
+                string[] field = fields[i].Split(':');
+                new B_ModelField().Add(new M_ModelField { ModelID = modelId, FieldName = field[0], FieldAlias = field[0], FieldType = field[1], IsNotNull = true, OrderID = i });
+                new B_ModelField().AddField(table, field[0], "ntext", "");
+            }
             return modelId;
         }
 
@@ -66,6 +86,38 @@ namespace EvreTix.SiteServer.Tests
         {
             int itemId = Run("insert into C_Article (Body) values (@p0)", body);
             return Run("insert into ZL_CommonModel (NodeID, ModelID, ItemID, TableName, Title) values (@p0, @p1, @p2, 'C_Article', @p3)", nodeId, modelId, itemId, title);
+        }
+
+        /// <summary>
+        /// Adds a category to ZL_Node and the node XML file, as the site does, and returns it.
+        /// </summary>
+        protected static M_Node Node(string name, int parentId, string contentModel)
+        {
+            M_Node node = new M_Node { NodeName = name, ParentID = parentId, ContentModel = contentModel };
+            new B_Node().AddNode(node);
+            new B_Node().AddNodeXML(node);
+            return node;
+        }
+
+        /// <summary>
+        /// The XML without the indentation between elements.
+        /// </summary>
+        protected static string Flat(string xml)
+        {
+            return Regex.Replace(xml, @">\s+<", "><");
+        }
+
+        /// <summary>
+        /// The rows of the query, each row's values joined by ":" and the rows by ",".
+        /// </summary>
+        protected static string Joined(string sql, params object[] values)
+        {
+            List<string> rows = new List<string>();
+            foreach (DataRow dr in Rows(sql, values).Rows)
+            {
+                rows.Add(string.Join(":", dr.ItemArray));
+            }
+            return string.Join(",", rows);
         }
 
         /// <summary>

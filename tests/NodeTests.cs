@@ -1,0 +1,143 @@
+using System.Collections.Generic;
+using EvreTix.BLL;
+using EvreTix.Model;
+using Xunit;
+
+namespace EvreTix.SiteServer.Tests
+{
+    public class NodeTests : SiteTest
+    {
+        private readonly SiteNode sn = new SiteNode();
+        private readonly SiteModel sm = new SiteModel();
+
+        [Fact]
+        public void OutNodeIsReadBackByTrueoneNodeAndOneNode()
+        {
+            int modelId = Model("Article", "C_Article", "Title:TextType");
+            M_Node node = new M_Node { NodeName = "News", ParentID = 3, NodePic = "n.png", OpenNew = true, ContentPageHtmlRule = 2, ContentModel = modelId.ToString() };
+            new B_Node().AddNode(node);
+
+            string xml = sn.OutNode(node.NodeID);
+            M_Node one = sn.TrueoneNode(xml);
+            List<M_Node> list = sn.oneNode(xml.Replace("</Node>", sm.OutModel(modelId) + "</Node>") + xml);
+
+            Assert.StartsWith("<Node><NodeID>" + node.NodeID + "</NodeID><NodeName>News</NodeName>", Flat(xml).Trim());
+            Assert.Equal(new object[] { node.NodeID, "News", 3, "n.png", true, 2, "1" }, new object[] { one.NodeID, one.NodeName, one.ParentID, one.NodePic, one.OpenNew, one.ContentPageHtmlRule, one.ContentModel });
+            Assert.Equal(2, list.Count);
+            Assert.Equal("News/Article/Title", list[0].NodeName + "/" + list[0].ModelInfo[0].ModelName + "/" + list[0].ModelInfo[0].ModelField[0].FieldName);
+            Assert.Empty(list[1].ModelInfo);
+        }
+
+        /// <summary>
+        /// MustsendNandM's package from the main site: category News (under Parent) listing the
+        /// models Article and Brief.
+        /// </summary>
+        private string Package()
+        {
+            Model("Article", "C_Article", "Title:TextType", "Body:MultipleHtmlType");
+            Model("Brief", "C_Brief", "Note:TextType");
+            M_Node news = Node("News", Node("Parent", 0, "").NodeID, "1,2");
+            return "<nodees>" + sn.OutNode(news.NodeID) + sm.OutModel(1) + sm.OutModel(2) + "</nodees>";
+        }
+
+        [Fact]
+        public void SendNandMImportsACategoryWithItsModels()
+        {
+            string package = Package();
+            UseSite("child");
+            Model("A", "C_A");
+            Model("B", "C_B");
+            Model("C", "C_C");
+            M_Node parent = Node("Home", Node("Top", 0, "").NodeID, "");
+            Run("insert into ZL_UnionInfo (MainID, ChildID, ISTYPE, SID) values (1, @p0, 1, 0)", parent.NodeID);
+
+            Assert.True(sn.sendNandM(package));
+            Assert.True(sn.sendNandM(package.Replace("Articles", "Changed")));
+
+            Assert.Equal("3:News:2:4,5", Joined("select NodeID, NodeName, ParentID, ContentModel from ZL_Node where NodeID=3"));
+            Assert.Equal("4,5", new B_Node().GetNodeXML(3).ContentModel);
+            Assert.Equal("4:Article:C_Article:Changed,5:Brief:C_Brief:Briefs", Joined("select ModelID, ModelName, TableName, Description from ZL_Model where ModelID>3"));
+            Assert.Equal("1:Title,2:Body,3:Note", Joined("select FieldID, FieldName from ZL_ModelField order by FieldID"));
+            Assert.Equal("2:3:1:0,1:4:3:0,2:5:3:0", Joined("select MainID, ChildID, ISTYPE, SID from ZL_UnionInfo where ISTYPE in (1, 3) and U_ID>1 order by U_ID"));
+        }
+
+        [Fact]
+        public void InsertCNodeReusesItsMappingAndInsertNodeMapsTheLocalId()
+        {
+            Node("Parent", 0, "");
+            string xml = sn.OutNode(Node("News", 1, "").NodeID);
+            UseSite("child");
+            Node("Home", 0, "");
+
+            M_Node first = sn.InsertCNode(xml);
+            M_Node again = sn.InsertCNode(xml);
+            Assert.True(sn.InsertNode(xml, 5));
+
+            Assert.Equal(new object[] { 2, 2, 0 }, new object[] { first.NodeID, again.NodeID, first.ParentID });
+            Assert.Equal("1:Home,2:News,3:News", Joined("select NodeID, NodeName from ZL_Node"));
+            Assert.Equal("News", new B_Node().GetNodeXML(3).NodeName);
+            Assert.Equal("2:2:1:0,3:2:1:5", Joined("select MainID, ChildID, ISTYPE, SID from ZL_UnionInfo order by U_ID"));
+        }
+
+        [Fact]
+        public void MustNodeCreatesThenUpdatesCategoriesModelsAndFields()
+        {
+            int modelId = Model("Article", "C_Article", "Title:TextType", "Body:MultipleHtmlType");
+            string xml = sn.OutNode(Node("News", 0, modelId.ToString()).NodeID).Replace("</Node>", sm.OutModel(modelId) + "</Node>");
+            UseSite("child");
+            Model("Old", "C_Old");
+
+            Assert.Equal("True", sn.MustNode(xml, 0));
+            Assert.Equal("True", sn.MustNode(xml.Replace("News", "World").Replace("Articles", "Changed").Replace("<FieldAlias>Title", "<FieldAlias>Head"), 0));
+
+            Assert.Equal("1:World", Joined("select NodeID, NodeName from ZL_Node"));
+            Assert.Equal("World", new B_Node().GetNodeXML(1).NodeName);
+            Assert.Equal("1:Old:Olds,2:Article:Changed", Joined("select ModelID, ModelName, Description from ZL_Model"));
+            Assert.Equal("1:2:Title:Head,2:2:Body:Body", Joined("select FieldID, ModelId, FieldName, FieldAlias from ZL_ModelField"));
+            Assert.Equal("1:2:3:0,1:1:12:0,2:2:12:0,1:1:1:0", Joined("select MainID, ChildID, ISTYPE, SID from ZL_UnionInfo order by U_ID"));
+            Assert.Contains("<script>alert('C_Article');</script>", Output.ToString());
+        }
+
+        [Fact]
+        public void ListingsForTheOtherSide()
+        {
+            int modelId = Model("Article", "C_Article", "Body:TextType");
+            int a = Article(modelId, 8, "One", "");
+            int b = Article(modelId, 8, "Two", "");
+            int c = Article(modelId, 9, "Three", "");
+            Run("insert into ZL_UnionInfo (MainID, ChildID, ISTYPE, SID) values (100, @p0, 4, 0)", b);
+            int articles = Run("insert into ZL_Program (ArticleS) values (@p0)", a + "," + c);
+            int nodes = Run("insert into ZL_Program (ArticleS) values (@p0)", Node("News", 0, "").NodeID + "," + Node("Blog", 0, "").NodeID);
+
+            Assert.Equal("<pageszie>1</pageszie><Title GID=\"1\"><![CDATA[One]]></Title><Title GID=\"3\"><![CDATA[Three]]></Title>", new SiteContent().ChildPleaseMain(3, articles, 1));
+            Assert.Equal("<pageszie>1</pageszie><Title GID=\"1\"><![CDATA[One]]></Title>", new SiteContent().MainPleaseChild(1, 8));
+            Assert.Equal("<pageszie>1</pageszie><Title GID=\"1\"><![CDATA[News]]></Title><Title GID=\"2\"><![CDATA[Blog]]></Title>", sn.ChildPleaseMain(3, nodes, 1));
+            Assert.Equal(sn.ChildPleaseMain(3, nodes, 1), new SiteProgram().ChildPleaseMain(3, nodes, 1));
+            Assert.Equal("<pageszie>0</pageszie>", new SiteContent().ChildPleaseMain(3, articles, 0));
+        }
+
+        [Fact]
+        public void OutProgramXmlListsFifteenChannelsAPage()
+        {
+            for (int i = 1; i <= 17; i++)
+            {
+                Run("insert into ZL_Program (Fname, Type, SID) values (@p0, 1, @p1)", "P" + i, i == 17 ? 4 : 3);
+            }
+            SiteProgram sp = new SiteProgram();
+
+            Assert.Equal(15, sp.outProgramXml(3, 1).ToString().Split(new[] { "<Program>" }, 0).Length - 1);
+            Assert.Equal("<pageszie>2</pageszie><Program><F_ID>16</F_ID><Fname>P16</Fname><Type>1</Type></Program>", sp.outProgramXml(3, 2).ToString());
+            Assert.Equal("<pageszie>0</pageszie>", sp.outProgramXml(3, 0).ToString());
+        }
+
+        [Fact]
+        public void XmlNodeGivesTheCategoryTree()
+        {
+            M_Node news = Node("News", 0, "");
+            Node("Sport", news.NodeID, "");
+            Node("Blog", 0, "");
+
+            Assert.Equal("<xml><Node><NodeID>0</NodeID><NodeName>SiteServer</NodeName><Node><NodeID>1</NodeID><NodeName>News</NodeName><Node><NodeID>2</NodeID><NodeName>Sport</NodeName></Node></Node><Node><NodeID>3</NodeID><NodeName>Blog</NodeName></Node></Node></xml>", sn.xmlNode(0).ToString());
+        }
+    }
+}

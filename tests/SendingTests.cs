@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -27,6 +28,12 @@ namespace EvreTix.SiteServer.Tests
         private string Body(int i)
         {
             return Flat(peer.Requests[i].Value);
+        }
+
+        public override void Dispose()
+        {
+            peer.Dispose();
+            base.Dispose();
         }
 
         private string ApiUrl
@@ -169,10 +176,16 @@ namespace EvreTix.SiteServer.Tests
             int attempts = 0;
             new Thread(() =>
             {
-                while (true)
+                try
                 {
-                    dead.AcceptTcpClient().Close();
-                    Interlocked.Increment(ref attempts);
+                    while (true)
+                    {
+                        dead.AcceptTcpClient().Close();
+                        Interlocked.Increment(ref attempts);
+                    }
+                }
+                catch (Exception)
+                {
                 }
             }) { IsBackground = true }.Start();
             int deadSid = Site("127.0.0.1:" + ((IPEndPoint)dead.LocalEndpoint).Port);
@@ -183,6 +196,7 @@ namespace EvreTix.SiteServer.Tests
 
             Assert.Equal(2, attempts);
             Assert.Equal("false", new SiteHelper().Sendinfo("http://" + new EvreTix.BLL.B_SitePas().GetSelectSID(deadSid).SiteIP + "/", "<x/>"));
+            dead.Stop();
         }
     }
 }

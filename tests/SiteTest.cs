@@ -128,7 +128,7 @@ namespace EvreTix.SiteServer.Tests
             return Run("insert into ZL_SitePas (SiteIP) values (@p0)", siteIP);
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             HttpContext.Current = null;
             Directory.Delete(dir, true);

@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Text.RegularExpressions;
 using EvreTix.BLL;
 using EvreTix.Model;
 using Xunit;

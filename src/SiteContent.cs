@@ -79,10 +79,10 @@ namespace EvreTix.SiteServer
                     {
                         DataSet chlidds = bc.PRoContentChilds(tablename, DataConverter.CLng(itemid));//添加关联关系
                         // The child rows of the related table are folded into this record as
-                        // <child> elements. The Replace turns every "Table" substring into
-                        // "child", including any "Table" inside data or element names. The
-                        // receiver's ChildData reads the first <child> element.
-                        xnodetable.InnerXml += chlidds.GetXml().Replace("<NewDataSet>", "").Replace("</NewDataSet>", "").Replace("Table", "child");
+                        // <child> elements: only the row tags are renamed, so data holding
+                        // "Table" is sent unchanged. The receiver's ChildData reads the first
+                        // <child> element.
+                        xnodetable.InnerXml += chlidds.GetXml().Replace("<NewDataSet>", "").Replace("</NewDataSet>", "").Replace("<Table>", "<child>").Replace("</Table>", "</child>");
                     }
                 }
 
@@ -252,7 +252,7 @@ namespace EvreTix.SiteServer
                                     // SiteNode is added only when related rows are fetched. The
                                     // receiver reads it in mustChange to fill the multi-node
                                     // table.
-                                    xnodetable.InnerXml = xnodetable.InnerXml + "<SiteNode>" + dscontent.Rows[i]["SiteNode"].ToString() +"</SiteNode>"+ chlidds.GetXml().Replace("<NewDataSet>", "").Replace("</NewDataSet>", "").Replace("Table", "child");
+                                    xnodetable.InnerXml = xnodetable.InnerXml + "<SiteNode>" + dscontent.Rows[i]["SiteNode"].ToString() +"</SiteNode>"+ chlidds.GetXml().Replace("<NewDataSet>", "").Replace("</NewDataSet>", "").Replace("<Table>", "<child>").Replace("</Table>", "</child>");
                                 }
                             }
                             SiteHelper sh = new SiteHelper();

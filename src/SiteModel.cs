@@ -256,10 +256,10 @@ namespace EvreTix.SiteServer
 
                         //插入对应关系表
                         M_UnionInfo mus = new M_UnionInfo();
-                        // In these type 12 field mappings, MainID holds the local field and
-                        // ChildID holds the source site's field ID.
-                        mus.MainID = sMaxField;
-                        mus.ChildID = mo.ModelField[p].FieldID;
+                        // In these type 12 field mappings, MainID holds the source site's field
+                        // ID and ChildID the local field, as for the type 3 model mapping above.
+                        mus.MainID = mo.ModelField[p].FieldID;
+                        mus.ChildID = sMaxField;
                         mus.ISTYPE = 12;
                         mus.SID = sid;
                         mus.addtime = DateTime.Now;
@@ -705,6 +705,7 @@ namespace EvreTix.SiteServer
                         {
                             
                             bf.Add(mff);
+                            bf.AddField(cMoce.TableName, mff.FieldName, FieldSqlType(mff.FieldType), "");
                             //插入对应关系表
 
                             int sMaxField = bf.GetMaxID(cMoce.ModelID);
@@ -753,6 +754,36 @@ namespace EvreTix.SiteServer
             return true;
         }
         #endregion
+        /// <summary>
+        /// The SQL column type of a field type, as InsertMMode maps it; "" for a type not listed.
+        /// </summary>
+        public static string FieldSqlType(string fieldType)
+        {
+            switch (fieldType)
+            {
+                case "MultipleTextType":
+                case "MultipleHtmlType":
+                case "ListBoxType":
+                case "MultiPicType":
+                case "FileType":
+                    return "ntext";
+                case "NumType":
+                    return "int";
+                case "DateType":
+                    return "datetime";
+                case "TextType":
+                case "OptionType":
+                case "PicType":
+                case "SmallFileType":
+                case "OperatingType":
+                case "SuperLinkType":
+                case "GradeOptionType":
+                case "ColorType":
+                    return "nvarchar";
+                default:
+                    return "";
+            }
+        }
         #region 将Xml序列化模型，还原成M_ModelInfo对象
         /// <summary>
         /// 将Xml序列化模型，还原成M_ModelInfo对象

@@ -269,7 +269,7 @@ namespace EvreTix.SiteServer
                                         // The local model is exported as XML so that UpCMode can
                                         // compare it with the received one. The result of that
                                         // comparison applies to the local category's ID.
-                                        string sqlmodel = sm.OutModel(mu.ChildID);
+                                        string sqlmodel = sm.OutModel(DataConverter.CLng(contentmodel[n]));
                                         string xmlmodel = xn1.OuterXml;
                                         if (!sm.UpCMode(xmlmodel, sqlmodel, mnode.NodeID))
                                         {
@@ -861,6 +861,7 @@ namespace EvreTix.SiteServer
                                             else
                                             {
                                                 bmf.Add(mff);
+                                                bmf.AddField(mdeoinfo.TableName, mff.FieldName, SiteModel.FieldSqlType(mff.FieldType), "");
                                                 //这里取个最大的主键存进去
                                                 int maxid = bmf.GetMaxID(mdeoinfo.ModelID);
                                                 // isExistMainID is checked first so that importing
@@ -941,6 +942,7 @@ namespace EvreTix.SiteServer
                                             M_ModelField msf = new M_ModelField();
                                             msf = changeM_ModelField(msf,mn[i].ModelInfo[j].ModelField[k],0);
                                             bmf.Add(msf);
+                                            bmf.AddField(mdeoinfo.TableName, msf.FieldName, SiteModel.FieldSqlType(msf.FieldType), "");
                                             // The field's new local key is read as the largest
                                             // field ID of the new model, so each field must be
                                             // added and read back one at a time, in this order.
@@ -1050,6 +1052,7 @@ namespace EvreTix.SiteServer
                                             else
                                             {
                                                 bmf.Add(mff);
+                                                bmf.AddField(mdeoinfo.TableName, mff.FieldName, SiteModel.FieldSqlType(mff.FieldType), "");
                                                 //这里取个最大的主键存进去
                                                 int maxid = bmf.GetMaxID(mdeoinfo.ModelID);
                                                 if (!bui.isExistMainID(mn[i].ModelInfo[j].ModelField[k].FieldID, maxid, 12, 0))
@@ -1115,6 +1118,7 @@ namespace EvreTix.SiteServer
                                             M_ModelField msf = new M_ModelField();
                                             msf = changeM_ModelField(msf,mn[i].ModelInfo[j].ModelField[k],0);
                                             bmf.Add(msf);
+                                            bmf.AddField(mdeoinfo.TableName, msf.FieldName, SiteModel.FieldSqlType(msf.FieldType), "");
                                             int maxmodeid2 = bmf.GetMaxID(maxmodeid);
                                             if (!bui.isExistMainID(mn[i].ModelInfo[j].ModelField[k].FieldID, maxmodeid2, 12, 0))
                                             {

@@ -14,11 +14,6 @@ namespace EvreTix.SiteServer.Tests
             return Joined("select FieldID, FieldName, FieldType, FieldAlias from ZL_ModelField where ModelId=@p0 order by FieldID", modelId);
         }
 
-        private static string Columns(string table)
-        {
-            return Joined("select name, lower(type) from pragma_table_info(@p0)", table);
-        }
-
         [Fact]
         public void OutModelExportsTheModelWithItsFields()
         {
@@ -48,7 +43,7 @@ namespace EvreTix.SiteServer.Tests
 
             Assert.Equal("2:Title:TextType:Title,3:Count:NumType:Count", Fields(2));
             Assert.Equal("ID:integer,Title:nvarchar,Count:int", Columns("C_Article"));
-            Assert.Equal("1:2:3:5,2:1:12:5,3:2:12:5", Joined("select MainID, ChildID, ISTYPE, SID from ZL_UnionInfo order by U_ID"));
+            Assert.Equal("1:2:3:5,1:2:12:5,2:3:12:5", Joined("select MainID, ChildID, ISTYPE, SID from ZL_UnionInfo order by U_ID"));
             Assert.Equal("7,2", new B_Node().GetNodeXML(node.NodeID).ContentModel);
             Assert.Equal("7,2", Rows("select ContentModel from ZL_Node").Rows[0][0]);
         }

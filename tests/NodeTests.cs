@@ -41,24 +41,26 @@ namespace EvreTix.SiteServer.Tests
         }
 
         [Fact]
-        public void SendNandMImportsACategoryWithItsModels()
+        public void SendNandMImportsACategoryWithItsModelsThenUpdatesThemInPlace()
         {
             string package = Package();
+            // The main site then edits Article: its description, the alias of Title and a new field.
+            Run("update ZL_Model set Description='Changed' where ModelID=1; update ZL_ModelField set FieldAlias='Head' where FieldID=1");
+            Run("insert into ZL_ModelField (ModelId, FieldName, FieldAlias, FieldType, OrderId) values (1, 'Tag', 'Tag', 'TextType', 3)");
+            string edited = "<nodees>" + sn.OutNode(2) + sm.OutModel(1) + sm.OutModel(2) + "</nodees>";
             UseSite("child");
-            Model("A", "C_A");
-            Model("B", "C_B");
-            Model("C", "C_C");
+            Model("Own", "C_Own", "Intro:TextType");
             M_Node parent = Node("Home", Node("Top", 0, "").NodeID, "");
             Run("insert into ZL_UnionInfo (MainID, ChildID, ISTYPE, SID) values (1, @p0, 1, 0)", parent.NodeID);
 
             Assert.True(sn.sendNandM(package));
-            Assert.True(sn.sendNandM(package.Replace("Articles", "Changed")));
+            Assert.True(sn.sendNandM(edited));
 
-            Assert.Equal("3:News:2:4,5", Joined("select NodeID, NodeName, ParentID, ContentModel from ZL_Node where NodeID=3"));
-            Assert.Equal("4,5", new B_Node().GetNodeXML(3).ContentModel);
-            Assert.Equal("4:Article:C_Article:Changed,5:Brief:C_Brief:Briefs", Joined("select ModelID, ModelName, TableName, Description from ZL_Model where ModelID>3"));
-            Assert.Equal("1:Title,2:Body,3:Note", Joined("select FieldID, FieldName from ZL_ModelField order by FieldID"));
-            Assert.Equal("2:3:1:0,1:4:3:0,2:5:3:0", Joined("select MainID, ChildID, ISTYPE, SID from ZL_UnionInfo where ISTYPE in (1, 3) and U_ID>1 order by U_ID"));
+            Assert.Equal("3:News:2", Joined("select NodeID, NodeName, ParentID from ZL_Node where NodeID=3"));
+            Assert.Equal("1:Own:C_Own:Owns,2:Article:C_Article:Changed,3:Brief:C_Brief:Briefs", Joined("select ModelID, ModelName, TableName, Description from ZL_Model"));
+            Assert.Equal("1:1:Intro:Intro,2:2:Title:Head,3:2:Body:Body,4:3:Note:Note,5:2:Tag:Tag", Joined("select FieldID, ModelId, FieldName, FieldAlias from ZL_ModelField order by FieldID"));
+            Assert.Equal("2:3:1:0,1:2:3:0,1:2:12:0,2:3:12:0,2:3:3:0,3:4:12:0,4:5:12:0", Joined("select MainID, ChildID, ISTYPE, SID from ZL_UnionInfo where U_ID>1 order by U_ID"));
+            Assert.Equal("ID:integer,Title:nvarchar,Body:ntext,Tag:nvarchar", Columns("C_Article"));
         }
 
         [Fact]
@@ -88,13 +90,17 @@ namespace EvreTix.SiteServer.Tests
             Model("Old", "C_Old");
 
             Assert.Equal("True", sn.MustNode(xml, 0));
-            Assert.Equal("True", sn.MustNode(xml.Replace("News", "World").Replace("Articles", "Changed").Replace("<FieldAlias>Title", "<FieldAlias>Head"), 0));
+            Assert.Equal("True", sn.MustNode(xml.Replace("News", "World").Replace("Articles", "Changed").Replace("<FieldAlias>Title", "<FieldAlias>Head")
+                .Replace("</Model>", "<ModelField><FieldID>9</FieldID><FieldName>Tag</FieldName><FieldType>TextType</FieldType></ModelField></Model>"), 0));
+            Assert.True(new SiteContent().mustChange("<Table><GeneralID>7</GeneralID><NodeID>1</NodeID><ModelID>" + modelId + "</ModelID><TableName>C_Article</TableName><Title>Hi</Title><child><Title>Hi</Title><Body>text</Body><Tag>t</Tag></child></Table>", 0));
 
             Assert.Equal("1:World", Joined("select NodeID, NodeName from ZL_Node"));
             Assert.Equal("World", new B_Node().GetNodeXML(1).NodeName);
             Assert.Equal("1:Old:Olds,2:Article:Changed", Joined("select ModelID, ModelName, Description from ZL_Model"));
-            Assert.Equal("1:2:Title:Head,2:2:Body:Body", Joined("select FieldID, ModelId, FieldName, FieldAlias from ZL_ModelField"));
-            Assert.Equal("1:2:3:0,1:1:12:0,2:2:12:0,1:1:1:0", Joined("select MainID, ChildID, ISTYPE, SID from ZL_UnionInfo order by U_ID"));
+            Assert.Equal("1:2:Title:Head,2:2:Body:Body,3:2:Tag:", Joined("select FieldID, ModelId, FieldName, FieldAlias from ZL_ModelField"));
+            Assert.Equal("1:2:3:0,1:1:12:0,2:2:12:0,1:1:1:0,9:3:12:0,7:1:4:0", Joined("select MainID, ChildID, ISTYPE, SID from ZL_UnionInfo order by U_ID"));
+            Assert.Equal("ID:integer,Title:nvarchar,Body:ntext,Tag:nvarchar", Columns("C_Article"));
+            Assert.Equal("1:2:Hi:text:t", Joined("select c.NodeID, c.ModelID, a.Title, a.Body, a.Tag from ZL_CommonModel c join C_Article a on a.ID = c.ItemID"));
             Assert.Contains("<script>alert('C_Article');</script>", Output.ToString());
         }
 

@@ -45,7 +45,7 @@ namespace EvreTix.SiteServer.Tests
         public void SendContentIDPostsEachArticleWithItsContentRow()
         {
             int a = Article(modelId, 8, "One", "first body");
-            int b = Article(modelId, 8, "Two", "second body");
+            int b = Article(modelId, 8, "Two", "Table of costs");
 
             new SiteContent().SendContentID(a + "," + b, sid);
             SiteConfig.SiteOption.ServerType = "Client";
@@ -56,13 +56,13 @@ namespace EvreTix.SiteServer.Tests
             Assert.StartsWith("<Table><GeneralID>" + a + "</GeneralID><NodeID>8</NodeID>", Body(0));
             Assert.Contains("<Title>One</Title>", Body(0));
             Assert.EndsWith("<child><ID>1</ID><Body>first body</Body></child></Table>", Body(0));
-            Assert.EndsWith("<child><ID>2</ID><Body>second body</Body></child></Table>", Body(1));
+            Assert.EndsWith("<child><ID>2</ID><Body>Table of costs</Body></child></Table>", Body(1));
         }
 
         [Fact]
         public void ProContentPostsTheChannelsArticlesToTheJobsSite()
         {
-            int a = Article(modelId, 8, "One", "first body");
+            int a = Article(modelId, 8, "One", "Table of costs");
             int fid = Run("insert into ZL_Program (ArticleS, orderid, SiteNode, SID) values (@p0, 4, '8,9', 0)", a.ToString());
             new SendList().SetListClass("0", 1, 0, sid.ToString(), fid, 1, "");
 
@@ -71,7 +71,7 @@ namespace EvreTix.SiteServer.Tests
             Assert.Single(peer.Requests);
             string body = Body(0);
             Assert.StartsWith("<InfoClass>1</InfoClass><FID>" + fid + "</FID><orderid>4</orderid><SID>" + sid + "</SID><ServerType>Server</ServerType><istype>2</istype><GID>" + a + "</GID><lid>1</lid><Table><GeneralID>" + a + "</GeneralID>", body);
-            Assert.EndsWith("<SiteNode>8,9</SiteNode><child><ID>1</ID><Body>first body</Body></child></Table>", body);
+            Assert.EndsWith("<SiteNode>8,9</SiteNode><child><ID>1</ID><Body>Table of costs</Body></child></Table>", body);
         }
 
         [Fact]
@@ -180,8 +180,9 @@ namespace EvreTix.SiteServer.Tests
                 {
                     while (true)
                     {
-                        dead.AcceptTcpClient().Close();
+                        TcpClient client = dead.AcceptTcpClient();
                         Interlocked.Increment(ref attempts);
+                        client.Close();
                     }
                 }
                 catch (Exception)

@@ -121,6 +121,14 @@ namespace EvreTix.SiteServer.Tests
         }
 
         /// <summary>
+        /// The columns of the table, each as "name:type".
+        /// </summary>
+        protected static string Columns(string table)
+        {
+            return Joined("select name, lower(type) from pragma_table_info(@p0)", table);
+        }
+
+        /// <summary>
         /// Adds a member site at the address and returns its SID.
         /// </summary>
         protected static int Site(string siteIP)

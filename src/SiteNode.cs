@@ -300,6 +300,21 @@ namespace EvreTix.SiteServer
                             }
                         }
                     }
+                    // The category's list is written once, from the received list in its order:
+                    // each sender ID becomes the local ID it is mapped to, so an ID that was just
+                    // written is never replaced again. An ID with no mapping is kept as received.
+                    for (int n = 0; n < contentmodel.Length; n++)
+                    {
+                        M_UnionInfo mm = bu.GetMainNodeID(DataConverter.CLng(contentmodel[n]), 3, 0);
+                        if (mm.U_ID > 0)
+                        {
+                            contentmodel[n] = mm.ChildID.ToString();
+                        }
+                    }
+                    M_Node cnode = bn.GetNodeXML(mnode.NodeID);
+                    cnode.ContentModel = string.Join(",", contentmodel);
+                    bn.UpdateNode(cnode);
+                    bn.UpdateNodeXML(cnode);
                 }
             }
             return re;
@@ -761,6 +776,9 @@ namespace EvreTix.SiteServer
                 }
                 // NodeID above 0 means a local category was found, so this branch updates it.
                 // Otherwise the else branch creates a new one and maps it.
+                // The received list is kept as sent: each model's entry is found in it by the
+                // sender's ID, so an entry rewritten by an earlier model is not caught again.
+                string[] recmodel = (mn[i].ContentModel ?? "").Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 if (mn1.NodeID > 0)
                 {
                     //有的话进行模型的查找,无模型的话那就不管
@@ -769,6 +787,7 @@ namespace EvreTix.SiteServer
                         for (int j = 0; j < mn[i].ModelInfo.Count; j++)
                         {
                             M_ModelInfo mdeoinfo = new M_ModelInfo();
+                            int sendmodelid = mn[i].ModelInfo[j].ModelID;
                             // Type 3 in the union table marks content models. The same type codes
                             // appear throughout: 1 for categories, 3 for models, 12 for model
                             // fields.
@@ -792,13 +811,13 @@ namespace EvreTix.SiteServer
                             if (mdeoinfo.ModelID > 0)
                             {
                                 //判断模型是否相等如果模型ID真相等那久add模型的ID，不相等就进行栏目Model修改
-                                if (mdeoinfo.ModelID != mn[i].ModelInfo[j].ModelID)
+                                if (mdeoinfo.ModelID != sendmodelid)
                                 {
                                     string[] cmodel = mn[i].ContentModel.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                                     string smodel = "";
                                     for (int c = 0; c < cmodel.Length; c++)
                                     {
-                                        if (cmodel[c] == mn[i].ModelInfo[j].ModelID.ToString())
+                                        if (recmodel[c] == sendmodelid.ToString())
                                         {
                                             cmodel[c] = mdeoinfo.ModelID.ToString();
                                         }
@@ -900,11 +919,10 @@ namespace EvreTix.SiteServer
                                     string smodel = "";
                                     for (int c = 0; c < cmodel.Length; c++)
                                     {
-                                        // The comparison uses the sender's ModelID, which is still
-                                        // unchanged on this path because no mapping was found. For
-                                        // example, "5,9" with 9 newly created as local 20 becomes
-                                        // "5,20".
-                                        if (cmodel[c] == mn[i].ModelInfo[j].ModelID.ToString())
+                                        // The entry is found in the received list by the sender's
+                                        // ModelID. For example, "5,9" with 9 newly created as local
+                                        // 20 becomes "5,20".
+                                        if (recmodel[c] == sendmodelid.ToString())
                                         {
                                             cmodel[c] = maxmodeid.ToString();
                                         }
@@ -977,6 +995,7 @@ namespace EvreTix.SiteServer
                         for (int j = 0; j < mn[i].ModelInfo.Count; j++)
                         {
                             M_ModelInfo mdeoinfo = new M_ModelInfo();
+                            int sendmodelid = mn[i].ModelInfo[j].ModelID;
                             M_UnionInfo mdoneinfo = bui.GetMainNodeID(mn[i].ModelInfo[j].ModelID, 3, sid);
                             if (mdoneinfo.U_ID > 0)
                             {
@@ -994,13 +1013,13 @@ namespace EvreTix.SiteServer
                             if (mdeoinfo.ModelID > 0)
                             {
                                 //判断模型是否相等如果模型ID真相等那久add模型的ID，不相等就进行栏目Model修改
-                                if (mdeoinfo.ModelID != mn[i].ModelInfo[j].ModelID)
+                                if (mdeoinfo.ModelID != sendmodelid)
                                 {
                                     string[] cmodel = mn[i].ContentModel.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                                     string smodel = "";
                                     for (int c = 0; c < cmodel.Length; c++)
                                     {
-                                        if (cmodel[c] == mn[i].ModelInfo[j].ModelID.ToString())
+                                        if (recmodel[c] == sendmodelid.ToString())
                                         {
                                             cmodel[c] = mdeoinfo.ModelID.ToString();
                                         }
@@ -1083,7 +1102,7 @@ namespace EvreTix.SiteServer
                                     string smodel = "";
                                     for (int c = 0; c < cmodel.Length; c++)
                                     {
-                                        if (cmodel[c] == mn[i].ModelInfo[j].ModelID.ToString())
+                                        if (recmodel[c] == sendmodelid.ToString())
                                         {
                                             cmodel[c] = maxmodeid.ToString();
                                         }

@@ -54,7 +54,9 @@ namespace EvreTix.SiteServer.Tests
             Run("insert into ZL_UnionInfo (MainID, ChildID, ISTYPE, SID) values (1, @p0, 1, 0)", parent.NodeID);
 
             Assert.True(sn.sendNandM(package));
+            Assert.Equal("2,3|2,3", Joined("select ContentModel from ZL_Node where NodeID=3") + "|" + new B_Node().GetNodeXML(3).ContentModel);
             Assert.True(sn.sendNandM(edited));
+            Assert.Equal("2,3|2,3", Joined("select ContentModel from ZL_Node where NodeID=3") + "|" + new B_Node().GetNodeXML(3).ContentModel);
 
             Assert.Equal("3:News:2", Joined("select NodeID, NodeName, ParentID from ZL_Node where NodeID=3"));
             Assert.Equal("1:Own:C_Own:Owns,2:Article:C_Article:Changed,3:Brief:C_Brief:Briefs", Joined("select ModelID, ModelName, TableName, Description from ZL_Model"));
@@ -85,20 +87,23 @@ namespace EvreTix.SiteServer.Tests
         public void MustNodeCreatesThenUpdatesCategoriesModelsAndFields()
         {
             int modelId = Model("Article", "C_Article", "Title:TextType", "Body:MultipleHtmlType");
-            string xml = sn.OutNode(Node("News", 0, modelId.ToString()).NodeID).Replace("</Node>", sm.OutModel(modelId) + "</Node>");
+            int briefId = Model("Brief", "C_Brief");
+            string xml = sn.OutNode(Node("News", 0, modelId + "," + briefId).NodeID).Replace("</Node>", sm.OutModel(modelId) + sm.OutModel(briefId) + "</Node>");
             UseSite("child");
             Model("Old", "C_Old");
 
             Assert.Equal("True", sn.MustNode(xml, 0));
+            Assert.Equal("2,3", Joined("select ContentModel from ZL_Node"));
             Assert.Equal("True", sn.MustNode(xml.Replace("News", "World").Replace("Articles", "Changed").Replace("<FieldAlias>Title", "<FieldAlias>Head")
-                .Replace("</Model>", "<ModelField><FieldID>9</FieldID><FieldName>Tag</FieldName><FieldType>TextType</FieldType></ModelField></Model>"), 0));
+                .Replace("</ModelField></Model>", "</ModelField><ModelField><FieldID>9</FieldID><FieldName>Tag</FieldName><FieldType>TextType</FieldType></ModelField></Model>"), 0));
             Assert.True(new SiteContent().mustChange("<Table><GeneralID>7</GeneralID><NodeID>1</NodeID><ModelID>" + modelId + "</ModelID><TableName>C_Article</TableName><Title>Hi</Title><child><Title>Hi</Title><Body>text</Body><Tag>t</Tag></child></Table>", 0));
 
-            Assert.Equal("1:World", Joined("select NodeID, NodeName from ZL_Node"));
-            Assert.Equal("World", new B_Node().GetNodeXML(1).NodeName);
-            Assert.Equal("1:Old:Olds,2:Article:Changed", Joined("select ModelID, ModelName, Description from ZL_Model"));
+            Assert.Equal("1:World:2,3", Joined("select NodeID, NodeName, ContentModel from ZL_Node"));
+            M_Node world = new B_Node().GetNodeXML(1);
+            Assert.Equal("World:2,3", world.NodeName + ":" + world.ContentModel);
+            Assert.Equal("1:Old:Olds,2:Article:Changed,3:Brief:Briefs", Joined("select ModelID, ModelName, Description from ZL_Model"));
             Assert.Equal("1:2:Title:Head,2:2:Body:Body,3:2:Tag:", Joined("select FieldID, ModelId, FieldName, FieldAlias from ZL_ModelField"));
-            Assert.Equal("1:2:3:0,1:1:12:0,2:2:12:0,1:1:1:0,9:3:12:0,7:1:4:0", Joined("select MainID, ChildID, ISTYPE, SID from ZL_UnionInfo order by U_ID"));
+            Assert.Equal("1:2:3:0,1:1:12:0,2:2:12:0,2:3:3:0,1:1:1:0,9:3:12:0,7:1:4:0", Joined("select MainID, ChildID, ISTYPE, SID from ZL_UnionInfo order by U_ID"));
             Assert.Equal("ID:integer,Title:nvarchar,Body:ntext,Tag:nvarchar", Columns("C_Article"));
             Assert.Equal("1:2:Hi:text:t", Joined("select c.NodeID, c.ModelID, a.Title, a.Body, a.Tag from ZL_CommonModel c join C_Article a on a.ID = c.ItemID"));
             Assert.Contains("<script>alert('C_Article');</script>", Output.ToString());

@@ -581,10 +581,11 @@ namespace EvreTix.SiteServer
                     {
                         cMoce.ModelField[j].ModelID = mMode.ModelID;
                         mff = sn.changeM_ModelField(mff, cMoce.ModelField[j], 1);
-                        // Without a mapping, a field with the same name is updated; otherwise a
-                        // new field, column and mapping are created.
+                        // Without a mapping, the local field with the same name is updated;
+                        // otherwise a new field, column and mapping are created.
                         if (bf.IsExists(mMode.ModelID, cMoce.ModelField[j].FieldName))
                         {
+                            mff.FieldID = bf.GetModelByName(mMode.ModelID, mff.FieldName).FieldID;
                             bf.Update(mff);
                         }
                         else 
@@ -675,7 +676,8 @@ namespace EvreTix.SiteServer
             cMoce.MultiFlag = mMode.MultiFlag;
 
             bm.UpdateModel(cMoce);
-            if (mMode.ModelField.Count > 0)
+            // The node's list is rewritten for a model without fields too.
+            if (mMode.ModelField.Count > 0 || nodeid > 0)
             {
                 for (int j = 0; j < mMode.ModelField.Count; j++)
                 {
@@ -699,6 +701,7 @@ namespace EvreTix.SiteServer
                         mff = sn.changeM_ModelField(mff, mMode.ModelField[j], 1);
                         if (bf.IsExists(cMoce.ModelID, mMode.ModelField[j].FieldName))
                         {
+                            mff.FieldID = bf.GetModelByName(cMoce.ModelID, mff.FieldName).FieldID;
                             bf.Update(mff);
                         }
                         else

@@ -648,8 +648,11 @@ namespace EvreTix.SiteServer
         public bool InsertNode(string Xcontent, int sid)
         {
             M_Node mnode = TrueoneNode(Xcontent);
-            // The returned value is not used, so this call does not affect what is inserted.
-            bu.GetChildID(mnode.NodeID, 1,sid);
+            // A category already imported from this site is not created again.
+            if (bu.GetChildID(mnode.NodeID, 1,sid).U_ID > 0)
+            {
+                return true;
+            }
             //给旧的主键创建个新的栏目
             M_Node toNode = new M_Node();
             toNode = changeM_Node(toNode, mnode, 0);
@@ -753,8 +756,8 @@ namespace EvreTix.SiteServer
             for (int i = 0; i < mn.Count; i++)
             {
                 // Lookups here are scoped to the sending site's sid, but every mapping row this
-                // method inserts uses SID 0. A later call matches its own rows only where
-                // GetMainNodeID treats SID 0 as covering that site.
+                // method inserts uses SID 0: a category or field with no row of that site is
+                // looked up in those rows, and a model by its table name.
                 M_UnionInfo mu = bui.GetMainNodeID(mn[i].NodeID, 1, sid);
                 M_Node mn1 = new M_Node();
                 if (mu.U_ID > 0)
@@ -767,10 +770,9 @@ namespace EvreTix.SiteServer
                 }
                 else
                 {
-                    // With no mapping, the sender's NodeID is tried as a local ID directly. If a
-                    // local category happens to have that ID, it is updated in place and no
-                    // mapping row is added for it.
-                    mn1 = node.GetNodeXML(mn[i].NodeID);
+                    // With no mapping of this site, the SID 0 mapping gives the local category;
+                    // the sender's NodeID is never taken as a local ID.
+                    mn1 = node.GetNodeXML(bui.GetMainNodeID(mn[i].NodeID, 1, 0).ChildID);
                     //如果没有的话那就啊进行栏目的创建
                     //如果创建则需要在两张表里面进行操作
                 }
@@ -832,10 +834,21 @@ namespace EvreTix.SiteServer
                                     }
                                     mn[i].ContentModel = smodel;
                                 }
-                                // Passing the received ModelID through changeM_ModelInfo would
-                                // overwrite the local key. This only lines up because ModelID was
-                                // already replaced with the mapped ID, or because the table-name
-                                // match is followed by an update keyed on that value.
+                                // A model matched by its table name is mapped as a created one is, so the
+                                // articles of that model find it.
+                                if (!bui.isExistMainID(sendmodelid, mdeoinfo.ModelID, 3, 0))
+                                {
+                                    M_UnionInfo mtab = new M_UnionInfo();
+                                    mtab.MainID = sendmodelid;
+                                    mtab.ChildID = mdeoinfo.ModelID;
+                                    mtab.ISTYPE = 3;
+                                    mtab.SID = 0;
+                                    mtab.addtime = DateTime.Now;
+                                    bui.GetInsert(mtab);
+                                }
+                                // The received model takes the local ModelID (mapped, or matched
+                                // by table name), so changeM_ModelInfo keeps the local key.
+                                mn[i].ModelInfo[j].ModelID = mdeoinfo.ModelID;
                                 mdeoinfo = changeM_ModelInfo(mdeoinfo, mn[i].ModelInfo[j], 1);
                                 bmode.UpdateModel(mdeoinfo);
                                 //模型字段替换，判断是新增或者是修改，跟Next模式类似
@@ -845,8 +858,8 @@ namespace EvreTix.SiteServer
                                     {
                                         M_ModelField mff = new M_ModelField();
                                         // Type 12 is the field mapping. A mapped field is fetched
-                                        // by its local ID inside the local model. An unmapped one
-                                        // is tried with the sender's FieldID as if it were local.
+                                        // by its local ID inside the local model. Without a mapping
+                                        // of this site, the SID 0 mapping gives the local ID.
                                         M_UnionInfo mdofinfo = bui.GetMainNodeID(mn[i].ModelInfo[j].ModelField[k].FieldID, 12, sid);
                                         if (mdofinfo.U_ID > 0)
                                         {
@@ -855,12 +868,13 @@ namespace EvreTix.SiteServer
                                         }
                                         else
                                         {
-                                            mff = bmf.GetModelByID(mdeoinfo.ModelID.ToString(), mn[i].ModelInfo[j].ModelField[k].FieldID);
+                                            mff = bmf.GetModelByID(mdeoinfo.ModelID.ToString(), bui.GetMainNodeID(mn[i].ModelInfo[j].ModelField[k].FieldID, 12, 0).ChildID);
                                         }
                                         if (mff.FieldID > 0)
                                         {
                                             //主键存在进行修改
                                             mn[i].ModelInfo[j].ModelField[k].ModelID = mdeoinfo.ModelID;
+                                            mn[i].ModelInfo[j].ModelField[k].FieldID = mff.FieldID;
                                             mff = changeM_ModelField(mff, mn[i].ModelInfo[j].ModelField[k], 1);
                                             bmf.Update(mff);
                                         }
@@ -870,11 +884,12 @@ namespace EvreTix.SiteServer
                                             mn[i].ModelInfo[j].ModelField[k].ModelID = mdeoinfo.ModelID;
                                             mff = changeM_ModelField(mff,mn[i].ModelInfo[j].ModelField[k], 0);
                                             // A field with no ID match but the same name in the
-                                            // same model is treated as the same field and updated,
-                                            // not added. This keeps repeated imports from creating
-                                            // duplicate columns.
+                                            // same model is treated as the same field and updated
+                                            // under its local FieldID, not added. This keeps
+                                            // repeated imports from creating duplicate columns.
                                             if (bmf.IsExists(mn[i].ModelInfo[j].ModelField[k].ModelID, mn[i].ModelInfo[j].ModelField[k].FieldName))
                                             {
+                                                mff.FieldID = bmf.GetModelByName(mdeoinfo.ModelID, mff.FieldName).FieldID;
                                                 bmf.Update(mff);
                                             }
                                             else
@@ -1034,6 +1049,19 @@ namespace EvreTix.SiteServer
                                     }
                                     mn[i].ContentModel = smodel;
                                 }
+                                // A model matched by its table name is mapped as a created one is, so the
+                                // articles of that model find it.
+                                if (!bui.isExistMainID(sendmodelid, mdeoinfo.ModelID, 3, 0))
+                                {
+                                    M_UnionInfo mtab = new M_UnionInfo();
+                                    mtab.MainID = sendmodelid;
+                                    mtab.ChildID = mdeoinfo.ModelID;
+                                    mtab.ISTYPE = 3;
+                                    mtab.SID = 0;
+                                    mtab.addtime = DateTime.Now;
+                                    bui.GetInsert(mtab);
+                                }
+                                mn[i].ModelInfo[j].ModelID = mdeoinfo.ModelID;
                                 mdeoinfo = changeM_ModelInfo(mdeoinfo, mn[i].ModelInfo[j], 1);
                                 bmode.UpdateModel(mdeoinfo);
                                 //模型字段替换，判断是新增或者是修改，跟Next模式类似
@@ -1050,12 +1078,13 @@ namespace EvreTix.SiteServer
                                         }
                                         else
                                         {
-                                            mff = bmf.GetModelByID(mdeoinfo.ModelID.ToString(), mn[i].ModelInfo[j].ModelField[k].FieldID);
+                                            mff = bmf.GetModelByID(mdeoinfo.ModelID.ToString(), bui.GetMainNodeID(mn[i].ModelInfo[j].ModelField[k].FieldID, 12, 0).ChildID);
                                         }
                                         if (mff.FieldID > 0)
                                         {
                                             //主键存在进行修改
                                             mn[i].ModelInfo[j].ModelField[k].ModelID = mdeoinfo.ModelID;
+                                            mn[i].ModelInfo[j].ModelField[k].FieldID = mff.FieldID;
                                             mff = changeM_ModelField(mff, mn[i].ModelInfo[j].ModelField[k], 1);
                                             bmf.Update(mff);
                                         }
@@ -1066,6 +1095,7 @@ namespace EvreTix.SiteServer
                                             mff = changeM_ModelField(mff,mn[i].ModelInfo[j].ModelField[k], 0);
                                             if (bmf.IsExists(mn[i].ModelInfo[j].ModelField[k].ModelID, mn[i].ModelInfo[j].ModelField[k].FieldName))
                                             {
+                                                mff.FieldID = bmf.GetModelByName(mdeoinfo.ModelID, mff.FieldName).FieldID;
                                                 bmf.Update(mff);
                                             }
                                             else
@@ -1248,6 +1278,7 @@ namespace EvreTix.SiteServer
             nn.ConsumeType = mn.ConsumeType;
             nn.ContentFileEx = mn.ContentFileEx;
             nn.ContentModel = (string.IsNullOrEmpty(mn.ContentModel) ? "" : mn.ContentModel);
+            nn.ContentPageHtmlRule = mn.ContentPageHtmlRule;
             nn.Custom = (string.IsNullOrEmpty(mn.Custom) ? "" : mn.Custom);
             nn.Depth = mn.Depth;
             nn.Description = (string.IsNullOrEmpty(mn.Description) ? "" : mn.Description);

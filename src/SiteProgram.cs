@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Security;
 using EvreTix.BLL;
 using System.Text;
 using EvreTix.Model;
@@ -101,7 +102,7 @@ namespace EvreTix.SiteServer
             {
                 for (int i = 0; i < mdt.Rows.Count; i++)
                 {
-                    getXml.Append("<Program><F_ID>" + mdt.Rows[i]["F_ID"] + "</F_ID>" + "<Fname>" + mdt.Rows[i]["Fname"] + "</Fname>" + "<Type>" + mdt.Rows[i]["Type"] + "</Type></Program>");
+                    getXml.Append("<Program><F_ID>" + mdt.Rows[i]["F_ID"] + "</F_ID>" + "<Fname>" + SecurityElement.Escape(mdt.Rows[i]["Fname"].ToString()) + "</Fname>" + "<Type>" + mdt.Rows[i]["Type"] + "</Type></Program>");
                 }
             }
             return getXml;

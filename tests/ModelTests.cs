@@ -112,7 +112,7 @@ namespace EvreTix.SiteServer.Tests
         {
             int id = Model("Article", "C_Article", "Title:TextType", "Body:MultipleHtmlType");
             string child = ChildArticle();
-            Run("insert into ZL_UnionInfo (MainID, ChildID, ISTYPE, SID) values (1, 2, 12, 5), (2, 1, 12, 5)");
+            Run("insert into ZL_UnionInfo (MainID, ChildID, ISTYPE, SID) values (1, 2, 12, 5)");
 
             Assert.True(sm.UpMode(sm.OutModel(id), child, 5));
             Assert.True(sm.UpMode(sm.OutModel(id), child, 5));
@@ -120,7 +120,7 @@ namespace EvreTix.SiteServer.Tests
             Assert.Equal("Changed", new B_Model().GetModelById(id).Description);
             Assert.Equal("1:Title:TextType:Title!,2:Body:MultipleHtmlType:Body!,3:Extra:TextType:Extra!", Fields(id));
             Assert.Equal("ID:integer,Title:ntext,Body:ntext,Extra:nvarchar", Columns("C_Article"));
-            Assert.Equal("1:2,2:1,3:3", Joined("select MainID, ChildID from ZL_UnionInfo where ISTYPE=12 and SID=5 order by U_ID"));
+            Assert.Equal("1:2,3:3", Joined("select MainID, ChildID from ZL_UnionInfo where ISTYPE=12 and SID=5 order by U_ID"));
         }
 
         [Fact]
@@ -130,14 +130,14 @@ namespace EvreTix.SiteServer.Tests
             int id = Model("Article", "C_Article", "Title:TextType", "Body:MultipleHtmlType");
             M_Node node = Node("News", 0, "1,7");
             string child = ChildArticle();
-            Run("insert into ZL_UnionInfo (MainID, ChildID, ISTYPE, SID) values (2, 2, 12, 0), (1, 3, 12, 0)");
+            Run("insert into ZL_UnionInfo (MainID, ChildID, ISTYPE, SID) values (2, 2, 12, 0)");
 
             Assert.True(sm.UpCMode(child, sm.OutModel(id), node.NodeID));
             Assert.True(sm.UpCMode(child, sm.OutModel(id), node.NodeID));
 
             Assert.Equal("Changed", new B_Model().GetModelById(id).Description);
             Assert.Equal("2:Title:TextType:Title!,3:Body:MultipleHtmlType:Body!,4:Extra:TextType:Extra!", Fields(id));
-            Assert.Equal("2:2,1:3,3:4", Joined("select MainID, ChildID from ZL_UnionInfo where ISTYPE=12 and SID=0 order by U_ID"));
+            Assert.Equal("2:2,3:4", Joined("select MainID, ChildID from ZL_UnionInfo where ISTYPE=12 and SID=0 order by U_ID"));
             Assert.Equal("2,7", new B_Node().GetNodeXML(node.NodeID).ContentModel);
         }
     }

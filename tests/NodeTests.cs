@@ -76,6 +76,7 @@ namespace EvreTix.SiteServer.Tests
             M_Node first = sn.InsertCNode(xml);
             M_Node again = sn.InsertCNode(xml);
             Assert.True(sn.InsertNode(xml, 5));
+            Assert.True(sn.InsertNode(xml, 5));
 
             Assert.Equal(new object[] { 2, 2, 0 }, new object[] { first.NodeID, again.NodeID, first.ParentID });
             Assert.Equal("1:Home,2:News,3:News", Joined("select NodeID, NodeName from ZL_Node"));
@@ -87,25 +88,32 @@ namespace EvreTix.SiteServer.Tests
         public void MustNodeCreatesThenUpdatesCategoriesModelsAndFields()
         {
             int modelId = Model("Article", "C_Article", "Title:TextType", "Body:MultipleHtmlType");
-            int briefId = Model("Brief", "C_Brief");
+            int briefId = Model("Brief", "C_Brief", "Note:TextType");
             string xml = sn.OutNode(Node("News", 0, modelId + "," + briefId).NodeID).Replace("</Node>", sm.OutModel(modelId) + sm.OutModel(briefId) + "</Node>");
+            xml = (xml + sn.OutNode(Node("Blog", 0, modelId.ToString()).NodeID).Replace("</Node>", sm.OutModel(modelId) + "</Node>")).Replace("<ContentHtmlRule>0<", "<ContentHtmlRule>2<");
+            // The member site has a category and models of its own; its model of table C_Brief has
+            // other ids than the main site's Brief and a field Tip with the id of the sent Note.
             UseSite("child");
+            Node("Home", 0, "");
+            Model("Mine", "C_Brief", "Note:TextType", "Lead:TextType", "Tip:TextType");
             Model("Old", "C_Old");
 
-            Assert.Equal("True", sn.MustNode(xml, 0));
-            Assert.Equal("2,3", Joined("select ContentModel from ZL_Node"));
-            Assert.Equal("True", sn.MustNode(xml.Replace("News", "World").Replace("Articles", "Changed").Replace("<FieldAlias>Title", "<FieldAlias>Head")
-                .Replace("</ModelField></Model>", "</ModelField><ModelField><FieldID>9</FieldID><FieldName>Tag</FieldName><FieldType>TextType</FieldType></ModelField></Model>"), 0));
+            Assert.Equal("True", sn.MustNode(xml, 5));
+            Assert.Equal("3,1", Joined("select ContentModel from ZL_Node where NodeID=2"));
+            Assert.Equal("True", sn.MustNode(xml.Replace("News", "World").Replace("Articles", "Changed").Replace("<FieldAlias>Title", "<FieldAlias>Head").Replace("<FieldAlias>Note", "<FieldAlias>Memo")
+                .Replace("</ModelField></Model><Model>", "</ModelField><ModelField><FieldID>9</FieldID><FieldName>Tag</FieldName><FieldType>TextType</FieldType></ModelField></Model><Model>"), 5));
             Assert.True(new SiteContent().mustChange("<Table><GeneralID>7</GeneralID><NodeID>1</NodeID><ModelID>" + modelId + "</ModelID><TableName>C_Article</TableName><Title>Hi</Title><child><Title>Hi</Title><Body>text</Body><Tag>t</Tag></child></Table>", 0));
+            Assert.True(new SiteContent().mustChange("<Table><GeneralID>8</GeneralID><NodeID>1</NodeID><ModelID>" + briefId + "</ModelID><TableName>C_Brief</TableName><Title>Yo</Title><child><Note>n</Note><Lead>l</Lead><Tip>t</Tip></child></Table>", 0));
 
-            Assert.Equal("1:World:2,3", Joined("select NodeID, NodeName, ContentModel from ZL_Node"));
-            M_Node world = new B_Node().GetNodeXML(1);
-            Assert.Equal("World:2,3", world.NodeName + ":" + world.ContentModel);
-            Assert.Equal("1:Old:Olds,2:Article:Changed,3:Brief:Briefs", Joined("select ModelID, ModelName, Description from ZL_Model"));
-            Assert.Equal("1:2:Title:Head,2:2:Body:Body,3:2:Tag:", Joined("select FieldID, ModelId, FieldName, FieldAlias from ZL_ModelField"));
-            Assert.Equal("1:2:3:0,1:1:12:0,2:2:12:0,2:3:3:0,1:1:1:0,9:3:12:0,7:1:4:0", Joined("select MainID, ChildID, ISTYPE, SID from ZL_UnionInfo order by U_ID"));
+            Assert.Equal("1:Home::0,2:World:3,1:2,3:Blog:3:2", Joined("select NodeID, NodeName, ContentModel, ContentHtmlRule from ZL_Node"));
+            M_Node world = new B_Node().GetNodeXML(2);
+            Assert.Equal("World:3,1:2", world.NodeName + ":" + world.ContentModel + ":" + world.ContentPageHtmlRule);
+            Assert.Equal("1:Brief:Briefs,2:Old:Olds,3:Article:Changed", Joined("select ModelID, ModelName, Description from ZL_Model"));
+            Assert.Equal("1:1:Note:Memo,2:1:Lead:Lead,3:1:Tip:Tip,4:3:Title:Head,5:3:Body:Body,6:3:Tag:", Joined("select FieldID, ModelId, FieldName, FieldAlias from ZL_ModelField"));
+            Assert.Equal("1:3:3:0,1:4:12:0,2:5:12:0,2:1:3:0,1:2:1:0,2:3:1:0,9:6:12:0,7:1:4:0,8:2:4:0", Joined("select MainID, ChildID, ISTYPE, SID from ZL_UnionInfo order by U_ID"));
             Assert.Equal("ID:integer,Title:nvarchar,Body:ntext,Tag:nvarchar", Columns("C_Article"));
-            Assert.Equal("1:2:Hi:text:t", Joined("select c.NodeID, c.ModelID, a.Title, a.Body, a.Tag from ZL_CommonModel c join C_Article a on a.ID = c.ItemID"));
+            Assert.Equal("2:3:Hi:text:t", Joined("select c.NodeID, c.ModelID, a.Title, a.Body, a.Tag from ZL_CommonModel c join C_Article a on a.ID = c.ItemID where c.TableName = 'C_Article'"));
+            Assert.Equal("1:n", Joined("select c.ModelID, b.Note from ZL_CommonModel c join C_Brief b on b.ID = c.ItemID where c.TableName = 'C_Brief'"));
             Assert.Contains("<script>alert('C_Article');</script>", Output.ToString());
         }
 

@@ -62,5 +62,13 @@ namespace EvreTix.BLL
         {
             return SqlHelper.ToModel<M_ModelField>(SqlHelper.ExecuteDataSet("select * from ZL_ModelField where ModelId=@p0 and FieldID=@p1", modelId, fieldId));
         }
+
+        /// <summary>
+        /// The model's field of that name, empty when there is none.
+        /// </summary>
+        public M_ModelField GetModelByName(int modelId, string fieldName)
+        {
+            return SqlHelper.ToModel<M_ModelField>(SqlHelper.ExecuteDataSet("select * from ZL_ModelField where ModelId=@p0 and FieldName=@p1", modelId, fieldName));
+        }
     }
 }

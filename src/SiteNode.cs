@@ -834,8 +834,8 @@ namespace EvreTix.SiteServer
                                     }
                                     mn[i].ContentModel = smodel;
                                 }
-                                // A model matched by its table name is mapped as a created one is, so the
-                                // articles of that model find it.
+                                // A model matched by its table name is mapped as a created one
+                                // is, so the articles of that model find it.
                                 if (!bui.isExistMainID(sendmodelid, mdeoinfo.ModelID, 3, 0))
                                 {
                                     M_UnionInfo mtab = new M_UnionInfo();
@@ -1049,8 +1049,8 @@ namespace EvreTix.SiteServer
                                     }
                                     mn[i].ContentModel = smodel;
                                 }
-                                // A model matched by its table name is mapped as a created one is, so the
-                                // articles of that model find it.
+                                // A model matched by its table name is mapped as a created one
+                                // is, so the articles of that model find it.
                                 if (!bui.isExistMainID(sendmodelid, mdeoinfo.ModelID, 3, 0))
                                 {
                                     M_UnionInfo mtab = new M_UnionInfo();

@@ -45,7 +45,6 @@ namespace EvreTix.SiteServer
         public bool ApiSetList(string lid)
         {
             bool tt = true;
-            SendList s1 = new SendList();
             M_SendList indent = bsl.GetSelect(DataConverter.CLng(lid));
             // Class 1 jobs already hold articles and are left as they are. The method always
             // returns true.
@@ -98,7 +97,6 @@ namespace EvreTix.SiteServer
         public bool ApiSetListChild(string lid)
         {
             bool tt = true;
-            SendList s1 = new SendList();
             M_SendList indent = bsl.GetSelect(DataConverter.CLng(lid));
             if (indent.L_Class == 1)//如果生成内容标志为true
             {

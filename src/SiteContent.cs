@@ -32,10 +32,7 @@ namespace EvreTix.SiteServer
         {
             // t counts rows whose send returned true. It is never returned or read.
             int t = 0;
-            int temp = 0;
-            StringBuilder s = new StringBuilder();
             int SID = sid;
-            temp++;
             string strContent = ArticleS;
             //查询此栏目下的所有内容
             DataSet dscontent = bc.PRoContent(strContent);
@@ -198,11 +195,9 @@ namespace EvreTix.SiteServer
             B_SendList bsl = new B_SendList();
             string info = "false";
             int t = 0;
-            int temp = 0;
             // There is one row per program linked to fid. Each row supplies F_ID, orderid and
             // SiteNode for the message.
             DataTable dscontent = bp.ProgramID(fid);
-            StringBuilder s = new StringBuilder();
             M_SendList In_sendlist = bsl.GetSelect(lid);
             if (dscontent.Rows.Count > 0)
             {
@@ -211,7 +206,6 @@ namespace EvreTix.SiteServer
                     // The target site comes from the send list, not from the program row, so every
                     // row goes to the same site.
                     int sid = In_sendlist.SID;//取得站点ID
-                    temp++;
                         String strContent = dscontent.Rows[i]["ArticleS"].ToString();
                         DataSet content = bc.PRoContent(strContent);                            //查询此栏目下的所有内容
                         XmlDocument xdtable = new XmlDocument();
@@ -307,7 +301,6 @@ namespace EvreTix.SiteServer
         public void proContentS(int fid, int type)
         {
             int t = 0;
-            int temp = 0;
             DataTable dscontent = bp.ProgramID(fid);
             StringBuilder s = new StringBuilder();
             if (dscontent.Rows.Count > 0)
@@ -317,7 +310,6 @@ namespace EvreTix.SiteServer
                     // The site id is read from each program row here, unlike proContent, which
                     // takes it from the send list.
                     int sid = DataConverter.CLng(dscontent.Rows[i]["SID"].ToString());//取得站点ID
-                    temp++;
                     string strContent = dscontent.Rows[i]["ArticleS"].ToString();
               
                     DataSet content = bc.PRoContent(strContent);//查询此栏目下的所有内容

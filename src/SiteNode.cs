@@ -745,7 +745,6 @@ namespace EvreTix.SiteServer
 
         public string MustNode(string Xcontent, int sid)
         {
-            B_SiteInfoXMl si = new B_SiteInfoXMl();
             B_Node node = new B_Node();
             B_Model bmode = new B_Model();
             B_ModelField bmf = new B_ModelField();

@@ -833,8 +833,9 @@ namespace EvreTix.SiteServer
                                     }
                                     mn[i].ContentModel = smodel;
                                 }
-                                // A model matched by its table name is mapped as a created one
-                                // is, so the articles of that model find it.
+                                // A model found without its SID 0 mapping (by table name, or by
+                                // a mapping of this site) gets one, as a created model does, so
+                                // the articles of that model find it.
                                 if (!bui.isExistMainID(sendmodelid, mdeoinfo.ModelID, 3, 0))
                                 {
                                     M_UnionInfo mtab = new M_UnionInfo();
@@ -1048,8 +1049,9 @@ namespace EvreTix.SiteServer
                                     }
                                     mn[i].ContentModel = smodel;
                                 }
-                                // A model matched by its table name is mapped as a created one
-                                // is, so the articles of that model find it.
+                                // A model found without its SID 0 mapping (by table name, or by
+                                // a mapping of this site) gets one, as a created model does, so
+                                // the articles of that model find it.
                                 if (!bui.isExistMainID(sendmodelid, mdeoinfo.ModelID, 3, 0))
                                 {
                                     M_UnionInfo mtab = new M_UnionInfo();
